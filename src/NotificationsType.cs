@@ -6,7 +6,7 @@ namespace DBackup
     public enum NotificationsType
     {
         /// <summary>
-        /// Nikdy
+        /// Bez notifikácie o dokončenom zálohovaní (zlyhanie alebo zrušenie sa odošle)
         /// </summary>
         None,
 
