@@ -168,7 +168,10 @@ namespace DBackup
 
                                 if (!String.IsNullOrEmpty(Config.Compression.Password))
                                 {
-                                    command = $"{command} -p{Config.Compression.Password}";
+                                    if (Config.Compression.Password.Contains("\""))
+                                        throw new ArgumentException("Heslo pre 7-Zip nemôže obsahovať úvodzovky.");
+
+                                    command = $"{command} \"-p{Config.Compression.Password}\"";
                                 }
 
                                 paths.Add(destination);
@@ -190,6 +193,9 @@ namespace DBackup
                                             process.Kill();
                                         }
                                     }
+
+                                    if (process.ExitCode != 0 && !backgroundWorker.CancellationPending)
+                                        throw new Exception($"Komprimačná aplikácia skončila s chybovým kódom {process.ExitCode}.");
                                 }
                             }
                             else
