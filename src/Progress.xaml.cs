@@ -212,11 +212,11 @@ namespace DBackup
                         return;
                     }
 
-                    foreach (string path2 in paths)
+                    foreach (string file in paths)
                     {
-                        if (path2 != destination && File.Exists(path2))
+                        if (file != destination && File.Exists(file))
                         {
-                            File.Delete(path2);
+                            File.Delete(file);
                         }
                     }
                 }
@@ -501,9 +501,9 @@ namespace DBackup
                             body = $"{body}{Environment.NewLine}{Environment.NewLine}Na tento email prosím neodpovedajte";
                             Config.AdvancedSettings.Notifications.Send(body, true);
                         }
-                        catch (Exception ex2)
+                        catch (Exception notificationException)
                         {
-                            string message = $"Pri odosielaní notifikácie nastala chyba:{Environment.NewLine}{ex2.Message}";
+                            string message = $"Pri odosielaní notifikácie nastala chyba:{Environment.NewLine}{notificationException.Message}";
                             message = $"{message}{Environment.NewLine}{Environment.NewLine}Obsah notifikácie:{Environment.NewLine}{ex.Message}";
 
                             AutoClosingMessageBox.Show(message, $"Odosielanie notifikácie", 10000, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
