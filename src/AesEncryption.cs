@@ -40,7 +40,7 @@ namespace DBackup
 
         public static string Decrypt(byte[] value)
         {
-            using (var aes = System.Security.Cryptography.Aes.Create())
+            using (var aes = Aes.Create())
             {
                 aes.Key = Key.ToByteArray();
                 aes.IV = Key.ToByteArray();
@@ -61,7 +61,7 @@ namespace DBackup
 
         public static byte[] Encrypt(string value)
         {
-            using (var aes = System.Security.Cryptography.Aes.Create())
+            using (var aes = Aes.Create())
             {
                 aes.Key = Key.ToByteArray();
                 aes.IV = Key.ToByteArray();

@@ -349,7 +349,7 @@ namespace DBackup
                             message = String.Format(message, "Zálohovanie databáz prebehlo úspešne.");
                         }
 
-                        AutoClosingMessageBox.Show(message, $"Odosielanie notifikácie", 10000, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
+                        AutoClosingMessageBox.Show(message, "Odosielanie notifikácie", 10000, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
                     }
                 }
             }
@@ -452,7 +452,7 @@ namespace DBackup
                     if (runWorkerCompletedEventArgs.Cancelled)
                     {
                         if (exception == null)
-                            throw new OperationCanceledException($"Zálohovanie databáz bolo manuálne prerušené.");
+                            throw new OperationCanceledException("Zálohovanie databáz bolo manuálne prerušené.");
 
                         throw new OperationCanceledException($"Zálohovanie databáz bolo manuálne prerušené.{Environment.NewLine}{Environment.NewLine}Pri odstranovaní záloh nastala chyba:{Environment.NewLine}{exception.Message}");
                     }
@@ -506,7 +506,7 @@ namespace DBackup
                             string message = $"Pri odosielaní notifikácie nastala chyba:{Environment.NewLine}{notificationException.Message}";
                             message = $"{message}{Environment.NewLine}{Environment.NewLine}Obsah notifikácie:{Environment.NewLine}{ex.Message}";
 
-                            AutoClosingMessageBox.Show(message, $"Odosielanie notifikácie", 10000, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
+                            AutoClosingMessageBox.Show(message, "Odosielanie notifikácie", 10000, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
                         }
                     }
                     else
@@ -562,7 +562,6 @@ namespace DBackup
                 }
 
                 DialogResult = (bool)e.Result;
-                return;
             }
         }
 
