@@ -93,7 +93,7 @@ namespace DBackup
             XElement advancedSettings = root.Element("AdvancedSettings");
             XElement notifications = advancedSettings?.Element("Notifications");
 
-            Config config = new Config((string)root.Element("ConnectionString"), (string)root.Element("Destination"), new ObservableCollection<string>(root.Element("Databases").Elements("Database").Select((XElement database) => { return database.Value; })));
+            Config config = new Config((string)root.Element("ConnectionString"), (string)root.Element("Destination"), new ObservableCollection<string>(root.Element("Databases").Elements("Database").Select(database => database.Value)));
             config.Count = (int?)root.Element("Count");
 
             if (compression != null)

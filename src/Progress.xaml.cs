@@ -254,7 +254,7 @@ namespace DBackup
                 {
                     progressValue = 0;
 
-                    foreach (FileInfo file in files.OrderBy((FileInfo file) => { return file.CreationTime; }).Take(files.Length - Config.Count.Value))
+                    foreach (FileInfo file in files.OrderBy(file => file.CreationTime).Take(files.Length - Config.Count.Value))
                     {
                         if (backgroundWorker.CancellationPending)
                         {
@@ -276,7 +276,7 @@ namespace DBackup
                 {
                     ObservableCollection<string> copiedPaths = new ObservableCollection<string>(paths);
                     progressValue = 0;
-                    int progressMaximum = copiedPaths.Where((string file) => { return File.Exists(file); }).Count() + 1;
+                    int progressMaximum = copiedPaths.Count(file => File.Exists(file)) + 1;
 
                     foreach (string file in copiedPaths)
                     {
