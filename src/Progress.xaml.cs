@@ -359,7 +359,7 @@ namespace DBackup
 
         #endregion
 
-        #region KILLING BACKGROUND WORKER
+        #region COMPLETED BACKGROUND WORKER
 
         private void Backup_BackgroundWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
